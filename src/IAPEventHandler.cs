@@ -26,7 +26,7 @@ public class IAPEventHandler
 				Debug.Log(string.Format("ProcessPurchase: PASS. Product: '{0}'", product.GetProductId()));
 				
 				// The consumable item has been successfully purchased, add the pack's crystals to the player's balance.
-				if(product.GetProductType() == IAPProduct.ProductType.CRYSTALS_PACK)
+				if(product.GetProductType() == IAPProduct.ProductType.CURRENCY)
 				{
 					PlayerStats.Instance.Crystals += product.GetCurrencyAmount();
 					AnalyticsHelper.Instance.CrystalsPackBought(packIndex);

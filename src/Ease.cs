@@ -1,0 +1,5 @@
+public enum Ease
+{
+	Linear,
+	BackOut
+}
