@@ -71,12 +71,23 @@ public class GameFieldLogic
 	}
 
 	/**
-	* The board in PlayerStats is the one left by the last turn, so the cell acted on is the one
-	* that has got a token since.
+	* A moved token is stamped with the current turn. Else the board in PlayerStats is the one left
+	* by the last turn, so the cell acted on is the one that has got a token since (the warehouse).
 	*/
 	private GameFieldCell GetActionCell()
 	{
 		GameField gameField = m_Match3.GameField;
+		for(int j = 0; j < GameField.Height; ++j)
+		{
+			for(int i = 0; i < GameField.Width; ++i)
+			{
+				GameFieldCell cell = gameField.GetCellAt(i, j);
+				if(cell.m_Token != null && cell.m_LastActivityTurnId == TurnId)
+				{
+					return cell;
+				}
+			}
+		}
 		for(int j = 0; j < GameField.Height; ++j)
 		{
 			for(int i = 0; i < GameField.Width; ++i)

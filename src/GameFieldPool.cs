@@ -60,7 +60,8 @@ public class GameFieldPool
 		GameObject go = new GameObject(GetTokenName(group));
 		go.transform.parent = m_Match3.transform;
 		go.AddComponent<SpriteRenderer>().sprite = new Sprite(string.Format("token_{0}", group));
-		go.AddComponent<Animator>();
+		// the idle animation plays only when GameFieldTokenAnimator enables it
+		go.AddComponent<Animator>().enabled = false;
 
 		GameObject tokenBkg = new GameObject("TokenBkg");
 		tokenBkg.transform.parent = go.transform;

@@ -21,6 +21,7 @@ public class InertIntLabel : MonoBehaviour {
             // counting up from 0.
             if (m_TargetValue < 0)
             {
+                m_TargetValue = value;
                 CurrentValue = value;
                 LazyUpdate();
             }
