@@ -141,7 +141,7 @@ public class Building
 
 	public bool IsUpgradingPossible()
 	{
-		return CurrentState == State.ST_PRODUCTION && Level + 1 < m_LevelInfos.Length && HasResources(GetNextLevelInfo());
+		return CurrentState == State.ST_PRODUCTION && Level + 1 < m_LevelInfos.Length && HasResources(GetCurrentLevelInfo());
 	}
 
 	public bool IsBoostPossible()
@@ -244,7 +244,8 @@ public class Building
 			return;
 		}
 
-		PayResources(GetNextLevelInfo());
+		// The upgrade costs the current level's prices, as the upgrade window shows them.
+		PayResources(GetCurrentLevelInfo());
 		StartOperation(State.ST_UPGRADING);
 	}
 

@@ -46,7 +46,7 @@ public class GameConfiguration
 				info.PriceMoney = price;
 				info.PriceCulture = id >= 2 ? price / 2 : 0;
 				info.PriceScience = id >= 3 ? price / 2 : 0;
-				info.ConstructionTime = 60 * (id + 1) * (id + 1) * (level + 1);
+				info.ConstructionTime = 60 * (id + 1) * (id + 1) * (id + 1) * (level + 1);
 				m_BuildingLevelInfos[id][level] = info;
 			}
 		}

@@ -50,6 +50,15 @@ public class TutorialSystem : MonoBehaviour
 				PlayerStats.Instance.GamePlayPrimaryTutorialFinished = true;
 			}
 		}
+
+		public override void BuildingSelected(int id)
+		{
+			// A tap on a building after the map tutorial starts the construct tutorial (BMConstruct ends it).
+			if (id != -1 && m_Parent.IsTutorialFinished(4))
+			{
+				m_Parent.StartTutorial(5);
+			}
+		}
 	}
 
 	private static TutorialSystem m_Instance;
