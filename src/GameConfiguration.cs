@@ -122,21 +122,16 @@ public class GameConfiguration
 
 	public int GetBuildingsMaxCapacity(Building.ProductionType type)
 	{
-		int max = 0;
-		for(int id = 0; id < GetBuildingsCount(); ++id)
-		{
-			if(GetBuildingProductionType(id) == type)
-			{
-				foreach(Building.BuildingLevelInfo info in m_BuildingLevelInfos[id])
-				{
-					max = Mathf.Max(max, info.Capacity);
-				}
-			}
-		}
-		return max;
+		return GetBuildingsMax(type, info => info.Capacity);
 	}
 
 	public int GetBuildingsMaxProductionRate(Building.ProductionType type)
+	{
+		return GetBuildingsMax(type, info => info.ProductionRate);
+	}
+
+	// the largest value over every level of the buildings of that type
+	private int GetBuildingsMax(Building.ProductionType type, System.Func<Building.BuildingLevelInfo, int> value)
 	{
 		int max = 0;
 		for(int id = 0; id < GetBuildingsCount(); ++id)
@@ -145,7 +140,7 @@ public class GameConfiguration
 			{
 				foreach(Building.BuildingLevelInfo info in m_BuildingLevelInfos[id])
 				{
-					max = Mathf.Max(max, info.ProductionRate);
+					max = Mathf.Max(max, value(info));
 				}
 			}
 		}

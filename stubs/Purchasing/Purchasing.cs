@@ -50,22 +50,9 @@ namespace UnityEngine.Purchasing
         }
     }
 
+    // The store's description of a product (price, title); the game only hands it on.
     public class ProductMetadata
     {
-        public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
-        public string isoCurrencyCode { get; private set; }
-        public decimal localizedPrice { get; private set; }
-
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
-        {
-            localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
-            isoCurrencyCode = currencyCode;
-            this.localizedPrice = localizedPrice;
-        }
     }
 
     public class Product

@@ -50,7 +50,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in builder.m_Products)
             {
-                ProductMetadata metadata = new ProductMetadata(string.Empty, definition.id, string.Empty, string.Empty, 0m);
+                ProductMetadata metadata = new ProductMetadata();
                 products.Add(new Product(definition, metadata, true));
             }
 
