@@ -6,8 +6,7 @@ namespace GooglePlayGames.BasicApi
 {
     public enum DataSource
     {
-        ReadCacheOrNetwork,
-        ReadNetworkOnly
+        ReadCacheOrNetwork
     }
 }
 
@@ -16,8 +15,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public enum SavedGameRequestStatus
     {
         Success,
-        TimeoutError,
-        InternalError,
         AuthenticationError,
         BadInputError
     }

@@ -7,10 +7,8 @@ public class AdManager
 {
     public enum AdState
     {
-        AD_INCENTIVIZED_SHOW,
         AD_INCENTIVIZED_RESULT_COMPLETE,
-        AD_INCENTIVIZED_RESULT_INCOMPLETE,
-        AD_INCENTIVIZED_HIDE
+        AD_INCENTIVIZED_RESULT_INCOMPLETE
     }
 
     private static AdManager s_Instance;

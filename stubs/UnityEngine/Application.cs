@@ -11,9 +11,7 @@ namespace UnityEngine
     {
         public static void Log(object message) { Console.WriteLine(message ?? "Null"); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarning(object message) { Console.WriteLine("WARNING: " + (message ?? "Null")); }
         public static void LogError(object message) { Console.WriteLine("ERROR: " + (message ?? "Null")); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { LogError(exception); }
     }
 
@@ -94,24 +92,20 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
+        public Type m_Type;
+        public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
     }
 
     public enum FontStyle
     {
         Normal,
         Bold,
-        Italic,
-        BoldAndItalic,
     }
 }
 

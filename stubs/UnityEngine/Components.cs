@@ -33,7 +33,6 @@ namespace UnityEngine
         public string CurrentState { get; private set; }
         public float NormalizedTime { get; private set; }
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 
         // As in Unity, NegativeInfinity keeps the time of a state already playing and restarts any other.
         public void Play(string stateName, int layer, float normalizedTime)
@@ -93,7 +92,7 @@ namespace UnityEngine
             set { s_Main = value; }
         }
 
-        public float orthographicSize { get; set; } = 5.0f;
+        public float orthographicSize { get; } = 5.0f;
         public float aspect => (float)Screen.width / Screen.height;
 
         public Vector3 ViewportToWorldPoint(Vector3 p)

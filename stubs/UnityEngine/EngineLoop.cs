@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop and its per-frame state: EngineLoop (the host's entry: Frame, Reset),
 // lifecycle messages (Awake, OnEnable, Start, Update, OnDisable, OnDestroy found by reflection),
-// coroutines (Coroutine, YieldInstruction, WaitForSeconds), Time, Screen, Input and KeyCode.
+// coroutines (Coroutine, WaitForSeconds), Time, Screen, Input and KeyCode.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,11 +50,10 @@ namespace UnityEngine
                     co.m_Done = true;
                     continue;
                 }
-                if (co.m_ResumeTime > Time.s_Time || (co.m_WaitFor != null && !co.m_WaitFor.m_Done))
+                if (co.m_ResumeTime > Time.s_Time)
                 {
                     continue;
                 }
-                co.m_WaitFor = null;
                 co.Step();
             }
             s_Coroutines.RemoveAll(co => co.m_Done);
@@ -77,7 +76,7 @@ namespace UnityEngine
         }
 
         // A fresh engine: every scene object destroyed (OnDisable/OnDestroy run), coroutines dropped,
-        // Time, Input, Screen, Camera.main, Social and Application stand-in state back to their defaults.
+        // Time, Input, Camera.main, Social and Application stand-in state back to their defaults.
         public static void Reset()
         {
             foreach (GameObject root in GameObject.s_Roots.ToArray())
@@ -91,10 +90,7 @@ namespace UnityEngine
             Time.deltaTime = 0;
             Time.s_Time = 0;
             Input.Reset();
-            Screen.width = Screen.kDefaultWidth;
-            Screen.height = Screen.kDefaultHeight;
             Camera.s_Main = null;
-            EventSystems.EventSystem.current = null;
             Social.Reset();
             Application.QuitRequested = false;
         }
@@ -291,29 +287,24 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
     // A running coroutine: a stack of enumerators (nested IEnumerators run inside their parent).
-    public sealed class Coroutine : YieldInstruction
+    internal sealed class Coroutine
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
         internal double m_ResumeTime;
-        internal Coroutine m_WaitFor;
         internal int m_LastStepFrame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Root = routine;
             m_Stack.Push(routine);
         }
 
@@ -354,10 +345,6 @@ namespace UnityEngine
                 {
                     m_ResumeTime = Time.s_Time + wait.m_Seconds;
                 }
-                else if (current is Coroutine other)
-                {
-                    m_WaitFor = other;
-                }
                 return;   // null and anything else: the next frame
             }
         }
@@ -368,64 +355,40 @@ namespace UnityEngine
         internal static double s_Time;
 
         public static float deltaTime { get; internal set; }
-        public static float time => (float)s_Time;
         public static int frameCount { get; internal set; }
     }
 
-    // Screen size in pixels; the host may set it (default 1536x2048, portrait).
+    // Screen size in pixels: 1536x2048, portrait.
     public static class Screen
     {
-        internal const int kDefaultWidth = 1536;
-        internal const int kDefaultHeight = 2048;
-
-        public static int width { get; set; } = kDefaultWidth;
-        public static int height { get; set; } = kDefaultHeight;
+        public static int width => 1536;
+        public static int height => 2048;
     }
 
     public enum KeyCode
     {
-        None = 0,
-        Return = 13,
         Escape = 27,
-        Space = 32,
     }
 
-    // Input as the host feeds it: the Set* calls hold for the next frame only; mousePosition and the held
-    // mouse buttons stay until changed.
+    // Input as the host feeds it: the Set* calls hold for the next frame only; mousePosition stays until changed.
     public static class Input
     {
-        static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
         static readonly bool[] s_MouseDown = new bool[3];
         static readonly bool[] s_MouseUp = new bool[3];
-        static readonly bool[] s_MouseHeld = new bool[3];
 
         public static Vector3 mousePosition { get; set; }
 
-        public static bool GetKeyDown(KeyCode key) => s_KeysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_KeysUp.Contains(key);
         public static bool GetMouseButtonDown(int button) => s_MouseDown[button];
         public static bool GetMouseButtonUp(int button) => s_MouseUp[button];
-        public static bool GetMouseButton(int button) => s_MouseHeld[button];
 
-        public static void SetKeyDown(KeyCode key) { s_KeysDown.Add(key); }
         public static void SetKeyUp(KeyCode key) { s_KeysUp.Add(key); }
-
-        public static void SetMouseButtonDown(int button)
-        {
-            s_MouseDown[button] = true;
-            s_MouseHeld[button] = true;
-        }
-
-        public static void SetMouseButtonUp(int button)
-        {
-            s_MouseUp[button] = true;
-            s_MouseHeld[button] = false;
-        }
+        public static void SetMouseButtonDown(int button) { s_MouseDown[button] = true; }
+        public static void SetMouseButtonUp(int button) { s_MouseUp[button] = true; }
 
         internal static void EndFrame()
         {
-            s_KeysDown.Clear();
             s_KeysUp.Clear();
             Array.Clear(s_MouseDown, 0, 3);
             Array.Clear(s_MouseUp, 0, 3);
@@ -434,7 +397,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             EndFrame();
-            Array.Clear(s_MouseHeld, 0, 3);
             mousePosition = Vector3.zero;
         }
     }

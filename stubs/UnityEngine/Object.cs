@@ -14,14 +14,9 @@ namespace UnityEngine
         internal string m_Name;
         internal bool m_Destroyed;
 
-        public string name
-        {
-            get => GetName();
-            set => SetName(value);
-        }
+        public string name => GetName();
 
         internal virtual string GetName() => m_Name;
-        internal virtual void SetName(string value) { m_Name = value; }
 
         static bool IsNull(Object o)
         {
@@ -57,13 +52,11 @@ namespace UnityEngine
 
         // ---- Destroy ----
 
-        public static void Destroy(Object obj) { Destroy(obj, 0.0f); }
-
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (!IsNull(obj))
             {
-                EngineLoop.s_PendingDestroy.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + t));
+                EngineLoop.s_PendingDestroy.Add(new KeyValuePair<Object, double>(obj, Time.s_Time));
             }
         }
 
@@ -186,18 +179,9 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        public static Object Instantiate(Object original) => Clone(original, null, true);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, true);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Clone(original, parent, worldPositionStays);
-        }
-
-        static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        static Object Clone(Object original)
         {
             GameObject src = original as GameObject ?? (original as Component)?.m_GameObject;
             if (src == null)
@@ -216,18 +200,8 @@ namespace UnityEngine
                     RemapFields(c, map);
                 }
             }
-            Transform t = copy.m_Transform;
-            if (parent != null)
-            {
-                t.m_Parent = parent;
-                parent.m_Children.Add(t);
-                t.m_LocalPosition = worldPositionStays ? src.m_Transform.position - parent.position : src.m_Transform.m_LocalPosition;
-            }
-            else
-            {
-                GameObject.s_Roots.Add(copy);
-                t.m_LocalPosition = src.m_Transform.position;
-            }
+            GameObject.s_Roots.Add(copy);
+            copy.m_Transform.m_LocalPosition = src.m_Transform.position;
             if (copy.activeInHierarchy)
             {
                 EngineLoop.Activate(copy);
@@ -283,7 +257,7 @@ namespace UnityEngine
                             f.SetValue(c, mapped);
                         }
                     }
-                    else if (value is Events.UnityEventBase)
+                    else if (value is Events.UnityEvent)
                     {
                         f.SetValue(c, Activator.CreateInstance(value.GetType()));
                     }
@@ -323,17 +297,7 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, true) { }
-
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
 
         internal GameObject(string name, bool joinScene)
         {
@@ -348,7 +312,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -382,12 +345,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                if (GetComponent(rc.m_Type) == null)
                 {
-                    if (required != null && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(rc.m_Type);
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -472,20 +432,7 @@ namespace UnityEngine
 
         internal override string GetName() => m_GameObject == null ? m_Name : m_GameObject.m_Name;
 
-        internal override void SetName(string value)
-        {
-            if (m_GameObject == null)
-            {
-                m_Name = value;
-            }
-            else
-            {
-                m_GameObject.m_Name = value;
-            }
-        }
-
         public T GetComponent<T>() => m_GameObject == null ? default(T) : m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject == null ? null : m_GameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
@@ -526,39 +473,17 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine)
+        public void StartCoroutine(IEnumerator routine)
         {
             if (m_GameObject != null && !m_GameObject.activeInHierarchy)
             {
                 Debug.LogError(string.Format("Coroutine couldn't be started because the game object '{0}' is inactive!", name));
-                return null;
+                return;
             }
             Coroutine co = new Coroutine(this, routine);
             EngineLoop.s_Coroutines.Add(co);
             co.Step();
-            return co;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.m_Done = true;
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in EngineLoop.s_Coroutines)
-            {
-                if (co.m_Owner == this && co.m_Root == routine)
-                {
-                    co.m_Done = true;
-                }
-            }
-        }
-
-        public void StopAllCoroutines() { EngineLoop.StopCoroutines(this); }
     }
 
     public class Transform : Component
@@ -575,8 +500,6 @@ namespace UnityEngine
             get => m_Parent;
             set => SetParent(value, true);
         }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -666,7 +589,6 @@ namespace UnityEngine
         // Anchors stand in as the parent's pivot, so the anchored position is the local x/y.
         public Vector2 anchoredPosition
         {
-            get => new Vector2(m_LocalPosition.x, m_LocalPosition.y);
             set => m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z);
         }
     }

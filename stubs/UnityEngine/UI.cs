@@ -10,19 +10,12 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public abstract class UnityEventBase
-    {
-        public abstract void RemoveAllListeners();
-    }
-
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public override void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke()
         {
@@ -118,18 +111,10 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
-        protected virtual void OnEnable() { }
-        protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
-
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public interface IEventSystemHandler { }
-
-    public interface ISubmitHandler : IEventSystemHandler
+    public interface ISubmitHandler
     {
         void OnSubmit(BaseEventData eventData);
     }
@@ -142,26 +127,14 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 position { get; set; }
     }
 
-    // The scene's event system: the last one enabled is current.
+    // The scene's event system; the stand-in scene has none, so current is null.
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        public static EventSystem current => null;
 
         protected EventSystem() { }
-
-        protected override void OnEnable() { current = this; }
-
-        protected override void OnDisable()
-        {
-            if (current == this)
-            {
-                current = null;
-            }
-        }
     }
 
     public static class ExecuteEvents
@@ -172,7 +145,7 @@ namespace UnityEngine.EventSystems
 
         // Sends the event to every component of target that handles it (Behaviours only when active and
         // enabled); true if one did.
-        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor)
         {
             if (target == null)
             {
