@@ -69,6 +69,8 @@ public class GameHost
     {
         for (int i = 0; i < count; ++i)
         {
+            // The frames run faster than the wall clock: the game's clock keeps their pace.
+            UnbiasedTime.Instance.StandInOffset += TimeSpan.FromSeconds(FrameTime);
             EngineLoop.Frame(FrameTime);
         }
     }

@@ -157,8 +157,7 @@ public class MapTests
         }
         using TestGame second = new TestGame(data);
         Assert.Equal(Building.State.ST_CONSTRUCTING, B(1).CurrentState);
-        Clock(470);
-        second.Run("wait 0.1");
+        second.Run("wait 470");
         Assert.Equal(Building.State.ST_CONSTRUCTING, B(1).CurrentState);
         Clock(10 + 1800);
         string log = second.Run("wait 0.1");

@@ -1,5 +1,5 @@
-// Stand-in for the unbiased clock plugin: the local time, moved by StandInOffset, which only
-// tests set to let time pass.
+// Stand-in for the unbiased clock plugin: the local time, moved by StandInOffset, which the host
+// and tests set to let time pass faster than it does here.
 using System;
 
 public class UnbiasedTime
@@ -22,7 +22,7 @@ public class UnbiasedTime
         }
     }
 
-    // For tests only: how far the clock runs ahead of the local time.
+    // How far the clock runs ahead of the local time.
     public TimeSpan StandInOffset { get; set; }
 
     public static void Reset()
