@@ -49,6 +49,7 @@ public class Match3 : MonoBehaviour
 
 		PlayerStats.Scores = 0;
 		PlayerStats.SessionInProgress = true;
+		PlayerStats.LargeGroupId = 0;
 
 		GameFieldLogic.TurnId = 1;
 		GameFieldSpawner.SpawnInitialTokens();

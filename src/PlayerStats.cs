@@ -676,7 +676,8 @@ public class PlayerStats : IGameEventListener
                 PlayedTime = data.m_PlayedTime;
 
                 // When present, ExtraData overrides the fields clamped to 16 above, this time
-                // clamped to group 19 and its limits.
+                // clamped to group 19 and its limits (the warehouse's empty marker and the token
+                // destroyer, 999, are not groups and pass unchanged).
                 if (data.m_ExtraData.m_Initialized) {
                     
                     int allowedMaxGroupId = m_MaxAgesCount - 1;
@@ -695,7 +696,7 @@ public class PlayerStats : IGameEventListener
 
                     m_GameFieldData = TruncateGameFieldData(data.m_ExtraData.m_GameFieldData, allowedMaxGroupId);
 
-                    WarehouseObjectId = data.m_ExtraData.m_WarehouseObjectId == GameFieldWarehouse.EMPTY_OBJECT ? data.m_ExtraData.m_WarehouseObjectId : new SInt( Mathf.Min( (int)data.m_ExtraData.m_WarehouseObjectId, allowedMaxGroupId ) );
+                    WarehouseObjectId = data.m_ExtraData.m_WarehouseObjectId == GameFieldWarehouse.EMPTY_OBJECT || data.m_ExtraData.m_WarehouseObjectId == 999 ? data.m_ExtraData.m_WarehouseObjectId : new SInt( Mathf.Min( (int)data.m_ExtraData.m_WarehouseObjectId, allowedMaxGroupId ) );
                 }
             }
         }

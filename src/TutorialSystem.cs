@@ -112,6 +112,7 @@ public class TutorialSystem : MonoBehaviour
 
 	/// <summary>
 	/// Reloads the states from PlayerStats: processed tutorials are finished, the rest not started.
+	/// A finished gameplay tutorial counts as such, as FinishTutorial would have set it.
 	/// </summary>
 	public void Reinitialize()
 	{
@@ -124,6 +125,11 @@ public class TutorialSystem : MonoBehaviour
 			m_Tutorials[i].m_State = PlayerStats.Instance.GetTutorialData(i).m_Processed ?
 				TutorialDef.State.ST_FINISHED :
 				TutorialDef.State.ST_NOT_STARTED;
+		}
+
+		if (IsTutorialFinished((int)TutorialCategory.GAMEPLAY))
+		{
+			PlayerStats.Instance.GamePlayTutorialFinished = true;
 		}
 	}
 

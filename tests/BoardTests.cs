@@ -36,8 +36,9 @@ public class BoardTests
         Assert.All(Ghosts(), r => Assert.Equal(0.75f, r.transform.localScale.x, 3));
 
         TestGame.Stats.Scores = 40;
+        TestGame.Stats.LargeGroupId = 1;
         game.Run("call InGameUIController RestartLevel");
-        Assert.Equal(0, (int)TestGame.Stats.Scores);
+        Assert.Equal(new[] { 0, 0 }, new[] { (int)TestGame.Stats.Scores, (int)TestGame.Stats.LargeGroupId });
         Assert.Equal(new[] { 0, 0, 0 }, new[] { Group(2, 1), Group(3, 2), Group(1, 3) });
 
         TestGame.Stats.GamePlayPrimaryTutorialFinished = true;
@@ -154,11 +155,14 @@ public class BoardTests
         {
             data = game.DataPath;
             TestGame.Stats.GamePlayPrimaryTutorialFinished = true;
-            board = game.Run("drag 3 1 2 1", "call InGameUIController OpenCharactersShop", "press Item 1/BuyButton", "show").Split("reserve")[1];
+            board = game.Run("drag 3 1 2 1", "call InGameUIController OpenCharactersShop", "press Item 1000/BuyButton", "show").Split("reserve")[1];
             game.Run("call InGameUIController OpenMap");
         }
         using TestGame second = new TestGame(data);
+        Assert.StartsWith(" 999", board);
         Assert.Equal(board, second.Run("show").Split("reserve")[1]);
+        second.Run("call MapUIController PlayGame", "reserve 2 1");
+        Assert.Equal(-1, Group(2, 1));
     }
 
     [Fact]

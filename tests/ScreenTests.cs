@@ -149,6 +149,8 @@ public class ScreenTests
         Assert.Contains("CommitUpdate Success", game.Run(C + "NewAgeAchievedWindowOnCloseButtonPressed"));
         Assert.False(On(UI.m_NewAgeAchievedWindow));
         Assert.Equal(1, TutorialSystem.Instance.GetActiveTutorialIdx());
+        using TestGame second = new TestGame(game.DataPath);
+        Assert.Contains("state: map", second.Run("show"));
     }
 
     [Fact]
