@@ -79,7 +79,8 @@ public class Building
 		ID = id;
 		Production = GameConfiguration.Instance.GetBuildingProductionType(id);
 		m_LevelInfos = GameConfiguration.Instance.GetBuildingLevelInfos(id);
-		CurrentState = State.ST_LOCKED;
+		// Building 0 stands from the start, which is why a new game's BestBuildingAgeId is 0.
+		CurrentState = id == 0 ? State.ST_PRODUCTION : State.ST_LOCKED;
 	}
 
 	public void Restore(PlayerStats.BuildingData data)
@@ -99,12 +100,12 @@ public class Building
 	}
 
 	/// <summary>
-	/// Advances the building by elapsedTime seconds of the clock: unlocks it by age, ends the
-	/// current operation and produces with whatever time is left.
+	/// Advances the building by elapsedTime seconds of the clock: unlocks it by age once the one
+	/// before it is constructed, ends the current operation and produces with whatever time is left.
 	/// </summary>
 	public void UpdateState(float elapsedTime)
 	{
-		if (CurrentState == State.ST_LOCKED && PlayerStats.Instance.AgeId >= ID)
+		if (CurrentState == State.ST_LOCKED && PlayerStats.Instance.AgeId >= ID && (ID == 0 || MapStateController.Instance.GetBuildingByIdx(ID - 1).IsConstructed()))
 		{
 			SetState(State.ST_UNLOCKED);
 		}
@@ -142,6 +143,11 @@ public class Building
 	public bool IsUpgradingPossible()
 	{
 		return CurrentState == State.ST_PRODUCTION && Level + 1 < m_LevelInfos.Length && HasResources(GetCurrentLevelInfo());
+	}
+
+	public bool IsConstructed()
+	{
+		return CurrentState == State.ST_PRODUCTION || CurrentState == State.ST_UPGRADING;
 	}
 
 	public bool IsBoostPossible()

@@ -95,10 +95,8 @@ public class MapStateController : MonoBehaviour
 
 	public void SetupCameraOffsetInstantly(float offset)
 	{
-		m_CameraOffset = offset;
-
 		Vector3 position = Camera.main.transform.position;
-		position.x = m_CameraOffset;
+		position.x = offset;
 		Camera.main.transform.position = position;
 	}
 
@@ -119,5 +117,4 @@ public class MapStateController : MonoBehaviour
 
 	private Building[] m_Buildings;
 	private int m_CurrentBuildingId = -1;
-	private float m_CameraOffset = 0f;
 }

@@ -6,14 +6,6 @@ using UnityEngine;
 public class ScrollRectSnap : MonoBehaviour
 {
 	public int Screens = 1;
-	public float m_LerpSpeed = 10f;
-
-	void Update()
-	{
-		// The shown position eases toward the current page.
-		float step = Mathf.Min(1f, m_LerpSpeed * Time.deltaTime);
-		m_Position += (m_CurrentPage - m_Position) * step;
-	}
 
 	/// <summary>
 	/// Zero-based page index.
@@ -29,11 +21,10 @@ public class ScrollRectSnap : MonoBehaviour
 	public void OpenAtPage(int page)
 	{
 		m_CurrentPage = page;
-		m_Position = page;
 	}
 
 	/// <summary>
-	/// Scrolls to the page over a few frames; the page here is one-based (1..Screens), as
+	/// Scrolls to the page; the page here is one-based (1..Screens), as
 	/// MapUIController's prev/next buttons pass it.
 	/// </summary>
 	public void OpenAtPageWithLerp(int page)
@@ -42,5 +33,4 @@ public class ScrollRectSnap : MonoBehaviour
 	}
 
 	private int m_CurrentPage = 0;
-	private float m_Position = 0f;
 }

@@ -11,11 +11,6 @@ public class TransitionScreen : MonoBehaviour
 	private float m_TimeLeft = 0;
 	private bool m_Static = false;
 
-	public bool IsStatic
-	{
-		get { return m_Static; }
-	}
-
 	public void Enable()
 	{
 		m_Static = false;

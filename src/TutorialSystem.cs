@@ -53,8 +53,10 @@ public class TutorialSystem : MonoBehaviour
 
 		public override void BuildingSelected(int id)
 		{
-			// A tap on a building after the map tutorial starts the construct tutorial (BMConstruct ends it).
-			if (id != -1 && m_Parent.IsTutorialFinished(4))
+			// A tap on an unlocked building, whose menu offers construct, after the map tutorial starts
+			// the construct tutorial (BMConstruct ends it).
+			if (id != -1 && m_Parent.IsTutorialFinished(4) &&
+			    MapStateController.Instance.GetBuildingByIdx(id).CurrentState == Building.State.ST_UNLOCKED)
 			{
 				m_Parent.StartTutorial(5);
 			}

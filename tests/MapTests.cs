@@ -13,7 +13,8 @@ public class MapTests
 
     static void Clock(double seconds) { UnbiasedTime.Instance.StandInOffset += TimeSpan.FromSeconds(seconds); }
 
-    // A second start, on the map: setup edits the saved stats; done ends every tutorial; producing: a building built.
+    // A second start, on the map: setup edits the saved stats; done ends every tutorial; producing: a building built and
+    // selected (building 0 stands from the start).
     static TestGame Map(Action<PlayerStats> setup = null, bool done = true, int producing = -1)
     {
         string data;
@@ -34,8 +35,12 @@ public class MapTests
         TestGame game = new TestGame(data);
         if (producing >= 0)
         {
-            game.Run("call MapStateController SelectBuilding " + producing, "call MapUIController BMConstruct", "call MapUIController ConfirmConstruct");
-            B(producing).FinishCurrentOperation();
+            game.Run("call MapStateController SelectBuilding " + producing);
+            if (producing > 0)
+            {
+                game.Run("call MapUIController BMConstruct", "call MapUIController ConfirmConstruct");
+                B(producing).FinishCurrentOperation();
+            }
         }
         return game;
     }
@@ -71,7 +76,7 @@ public class MapTests
     [Fact]
     public void ResourcesPanelShowsValuesLimitsAndThePlayEffect()
     {
-        using TestGame game = Map(s => { s.Culture = 125; s.Crystals = 7; s.Money = 0; }, false);
+        using TestGame game = Map(s => { s.Culture = 125; s.Crystals = 7; s.Money = 0; s.AgeId = 1; }, false);
         game.Run("wait 0.1");
         Assert.Equal("Max: 500", UI.m_CultureMaxValue.text);
         Assert.Equal(125, UI.m_CultureValue.TargetValue);
@@ -81,7 +86,7 @@ public class MapTests
         TutorialSystem.Instance.FinishTutorial(4);
         game.Run("wait 0.1");
         Assert.True(UI.m_PlayButtonEffect.activeSelf);
-        Stats.Money = 50;
+        Stats.Money = 250;
         game.Run("wait 0.1");
         Assert.False(UI.m_PlayButtonEffect.activeSelf);
         Stats.Money = 0;
@@ -93,42 +98,56 @@ public class MapTests
     [Fact]
     public void TapSelectsABuildingAndItsMenuFollowsItsState()
     {
-        using TestGame game = Map(s => s.Crystals = 1);
-        Assert.Contains("windows: BuildingMenuTypeA", game.Run("call MapStateController SelectBuilding 0", "show"));
-        Assert.Equal("Building of age 1", UI.m_BuildingMenuTypeATitle.text);
+        using TestGame game = Map(s => { s.Crystals = 1; s.AgeId = 2; s.Money = 500; });
+        Assert.Equal(new[] { Building.State.ST_PRODUCTION, Building.State.ST_UNLOCKED, Building.State.ST_LOCKED }, new[] { B(0).CurrentState, B(1).CurrentState, B(2).CurrentState });
+        Assert.Contains("windows: BuildingMenuTypeA", game.Run("call MapStateController SelectBuilding 1", "show"));
+        Assert.Equal("Building of age 2", UI.m_BuildingMenuTypeATitle.text);
         Assert.Contains("windows: BuildingMenuTypeD", game.Run("call MapUIController BMConstruct", "call MapUIController ConfirmConstruct", "show"));
         Assert.Equal("1", UI.m_BuildingMenuTypeDCrystalsCountText.text);
-        Clock(61);
+        Clock(481);
         Assert.Contains("windows: BuildingMenuTypeC", game.Run("wait 0.1", "show"));
+        Assert.Equal(Building.State.ST_UNLOCKED, B(2).CurrentState);
         Stats.Money = 0;
-        Assert.Contains("windows: BuildingMenuTypeB", game.Run("call MapStateController SelectBuilding 0", "show"));
-        Assert.True(UI.m_BuildingMenuTypeBCollectButtonMoney.activeSelf);
-        Assert.False(UI.m_BuildingMenuTypeBCollectButtonCulture.activeSelf);
+        Assert.Contains("windows: BuildingMenuTypeB", game.Run("call MapStateController SelectBuilding 1", "show"));
+        Assert.True(UI.m_BuildingMenuTypeBCollectButtonCulture.activeSelf);
+        Assert.False(UI.m_BuildingMenuTypeBCollectButtonMoney.activeSelf);
         Assert.Contains("windows:\n", game.Run("call MapStateController DeselectCurrentBuilding", "call MapStateController SelectBuilding 5", "show"));
     }
 
     [Fact]
     public void ConstructWindowShowsTheBuildingAndConfirmPays()
     {
-        using TestGame game = Map();
-        game.Run("call MapStateController SelectBuilding 0", "call MapUIController BMConstruct");
+        using TestGame game = Map(s => s.AgeId = 1);
+        game.Run("call MapStateController SelectBuilding 1", "call MapUIController BMConstruct");
         Assert.True(UI.m_BuildingConstructWindow.activeSelf);
-        Assert.Equal("120", UI.m_BuildingConstructWindowCapacityText.text);
-        Assert.Equal("60 per hour", UI.m_BuildingConstructWindowProductionRateText.text);
-        Assert.Equal("50", UI.m_BuildingConstructWindowMoneyText.text);
+        Assert.Equal("240", UI.m_BuildingConstructWindowCapacityText.text);
+        Assert.Equal("120 per hour", UI.m_BuildingConstructWindowProductionRateText.text);
+        Assert.Equal("250", UI.m_BuildingConstructWindowMoneyText.text);
         Assert.Equal(FontStyle.Normal, UI.m_BuildingConstructWindowMoneyText.fontStyle);
-        Assert.Equal("Build time: 00:01:00", UI.m_BuildingConstructWindowBuildTimeText.text);
-        Assert.Equal(120f / 6840, UI.m_BuildingConstructWindowCapacityProgressBar.fillAmount);
-        Assert.Equal(60f / 3420, UI.m_BuildingConstructWindowProductionProgressBar.fillAmount);
+        Assert.Equal("Build time: 00:08:00", UI.m_BuildingConstructWindowBuildTimeText.text);
+        Assert.Equal(240f / 7200, UI.m_BuildingConstructWindowCapacityProgressBar.fillAmount);
+        Assert.Equal(120f / 3600, UI.m_BuildingConstructWindowProductionProgressBar.fillAmount);
         game.Run("call MapUIController ConfirmConstruct");
-        Assert.Equal(200, (int)Stats.Money);
-        Assert.Equal(Building.State.ST_CONSTRUCTING, B(0).CurrentState);
+        Assert.Equal(0, (int)Stats.Money);
+        Assert.Equal(Building.State.ST_CONSTRUCTING, B(1).CurrentState);
     }
 
     [Fact]
     public void ConstructShortOfResourcesGoesForCrystals()
     {
-        using TestGame game = Map(s => { s.AgeId = 14; s.Money = 0; });
+        using TestGame game = Map(s =>
+        {
+            s.AgeId = 14;
+            s.Crystals = 999;
+            for (int i = 1; i < 14; ++i)
+            {
+                B(i).UpdateState(0);
+                B(i).ConstructForCrystals();
+                B(i).FinishCurrentOperation();
+            }
+            s.Crystals = 1;
+            s.Money = 0;
+        });
         game.Run("call MapStateController SelectBuilding 14", "call MapUIController BMConstruct");
         Assert.Equal("Build time: 2d 8h", UI.m_BuildingConstructWindowBuildTimeText.text);
         Assert.Equal(FontStyle.Bold, UI.m_BuildingConstructWindowCultureText.fontStyle);
@@ -194,15 +213,15 @@ public class MapTests
     [Fact]
     public void CompleteForCrystalsAsksForEnoughCrystals()
     {
-        using TestGame game = Map();
-        game.Run("call MapStateController SelectBuilding 0", "call MapUIController BMConstruct", "call MapUIController ConfirmConstruct", "call MapUIController BMComplete");
+        using TestGame game = Map(s => s.AgeId = 1);
+        game.Run("call MapStateController SelectBuilding 1", "call MapUIController BMConstruct", "call MapUIController ConfirmConstruct", "call MapUIController BMComplete");
         Assert.True(CommonUIController.Instance.m_NotEnoughCrystalsWindow.activeSelf);
         Stats.Crystals = 5;
         game.Run("call CommonUIController HideNotEnoughCrystalsWindow", "call MapUIController BMComplete");
         Assert.True(UI.m_BuildingCompleteWindow.activeSelf);
         Assert.Equal("1", UI.m_BuildingCompleteWindowCrystalsCount.text);
         game.Run("call MapUIController ConfirmCompleteCurrentOperation");
-        Assert.Equal(Building.State.ST_PRODUCTION, B(0).CurrentState);
+        Assert.Equal(Building.State.ST_PRODUCTION, B(1).CurrentState);
         Assert.Equal(4, (int)Stats.Crystals);
     }
 
@@ -239,7 +258,7 @@ public class MapTests
         Assert.Equal("60 + 60 per hour", window.FindChild("_ProductionRateValue").GetComponent<Text>().text);
         Assert.Equal("50", window.FindChild("_MoneyValue").GetComponent<Text>().text);
         game.Run("call MapUIController ConfirmUpgrade");
-        Assert.Equal(150, (int)Stats.Money);
+        Assert.Equal(200, (int)Stats.Money);
         Assert.Equal(Building.State.ST_UPGRADING, B(0).CurrentState);
         Clock(121);
         game.Run("wait 0.1");
@@ -298,6 +317,8 @@ public class MapTests
         using TestGame game = Map(s => { s.AgeId = 1; s.Money = 300; }, false);
         Assert.Equal(4, TutorialSystem.Instance.GetActiveTutorialIdx());
         Assert.Equal(-2.09f, Camera.main.transform.position.x);
+        game.Run("call MapStateController SelectBuilding 5");
+        Assert.Equal(-1, TutorialSystem.Instance.GetActiveTutorialIdx());
         game.Run("call MapStateController SelectBuilding 1");
         Assert.Equal(5, TutorialSystem.Instance.GetActiveTutorialIdx());
         game.Run("call MapUIController BMConstruct");
@@ -312,10 +333,9 @@ public class MapTests
         Assert.Equal(-1, MapStateController.Instance.GetCurrentBuildingId());
         Assert.Equal(9, TutorialSystem.Instance.GetActiveTutorialIdx());
 
-        game.Run("call MapStateController SelectBuilding 0", "call MapUIController BMConstruct", "call MapUIController ConfirmConstruct", "call MapUIController PlayGame");
+        game.Run("call MapUIController PlayGame");
         Assert.True(TutorialSystem.Instance.IsTutorialFinished(9));
         game.Run("call AppStateController ActivateMapState");
         Assert.Equal(10, TutorialSystem.Instance.GetActiveTutorialIdx());
-        Assert.Equal(Building.State.ST_PRODUCTION, B(0).CurrentState);
     }
 }
