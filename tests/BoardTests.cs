@@ -155,12 +155,12 @@ public class BoardTests
         {
             data = game.DataPath;
             TestGame.Stats.GamePlayPrimaryTutorialFinished = true;
-            board = game.Run("drag 3 1 2 1", "call InGameUIController OpenCharactersShop", "press Item 1000/BuyButton", "show").Split("reserve")[1];
+            board = game.Run("drag 3 1 2 1", "call InGameUIController OpenCharactersShop", "press Item 1000/BuyButton", "show").Split("reserve")[1].Split("screen:")[0];
             game.Run("call InGameUIController OpenMap");
         }
         using TestGame second = new TestGame(data);
         Assert.StartsWith(" 999", board);
-        Assert.Equal(board, second.Run("show").Split("reserve")[1]);
+        Assert.Equal(board, second.Run("show").Split("reserve")[1].Split("screen:")[0]);
         second.Run("call MapUIController PlayGame", "reserve 2 1");
         Assert.Equal(-1, Group(2, 1));
     }
