@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Does the engine's part for the game: builds the scene, runs the player loop at a fixed frame time and turns
-/// typed commands into input. Commands: call, press, drag, reserve, key, wait, show (see README).
+/// typed commands into input. Commands: call, press, drag, reserve, key, wait, signin, show (see README).
 /// </summary>
 public class GameHost
 {
@@ -55,6 +55,16 @@ public class GameHost
             break;
         case "wait":
             Frames((int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / FrameTime));
+            break;
+        case "signin":
+            if (words.Length == 2 && (words[1] == "accept" || words[1] == "decline"))
+            {
+                Social.StandInDeclinesSignIn = words[1] == "decline";
+            }
+            else
+            {
+                m_Out.WriteLine("Usage: signin accept|decline");
+            }
             break;
         case "show":
             m_Out.Write(Show());
@@ -125,7 +135,15 @@ public class GameHost
                     {
                         values[i] = Convert.ChangeType(args[i], parameters[i].ParameterType, CultureInfo.InvariantCulture);
                     }
-                    info.Invoke(component, values);
+                    try
+                    {
+                        info.Invoke(component, values);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        // As in the engine, an exception thrown by the tap's handler is logged and the game goes on.
+                        Debug.LogException(e.InnerException);
+                    }
                     return;
                 }
             }
@@ -144,7 +162,14 @@ public class GameHost
             {
                 if (button.interactable)
                 {
-                    button.onClick.Invoke();
+                    try
+                    {
+                        button.onClick.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
                 return;
             }
@@ -189,6 +214,7 @@ public class GameHost
         {
             ShowMap(s);
         }
+        ShowScreen(s);
         return s.ToString();
     }
 
@@ -220,6 +246,61 @@ public class GameHost
                 s.AppendLine(string.Format("building {0}: {1} level {2} {3} {4}", i, building.CurrentState, building.Level, building.Production, building.ResourceQuantity));
             }
         }
+    }
+
+    /// <summary>
+    /// What the active objects show, in scene order: texts (bold, pulsing), pulses, toggles, bars and locked
+    /// scrolling; then the volumes and the camera.
+    /// </summary>
+    private static void ShowScreen(StringBuilder s)
+    {
+        s.AppendLine("screen:");
+        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        {
+            GameObject go = t.gameObject;
+            Text text = go.GetComponent<Text>();
+            PulseAnimator pulse = go.GetComponent<PulseAnimator>();
+            string pulsing = pulse != null && pulse.enabled && pulse.m_Play ? " (pulsing)" : "";
+            if (text != null && !string.IsNullOrEmpty(text.text))
+            {
+                s.AppendLine(string.Format("{0}: {1}{2}{3}", go.name, text.text, text.fontStyle == FontStyle.Bold ? " (bold)" : "", pulsing));
+            }
+            else if (pulsing != "")
+            {
+                s.AppendLine(go.name + pulsing);
+            }
+            if (go.GetComponent<ToggleButton>() != null)
+            {
+                s.AppendLine(go.name + (go.GetComponent<ToggleButton>().m_Toggled ? ": on" : ": off"));
+            }
+            if (go.GetComponent<InertProgressBar>() != null)
+            {
+                s.AppendLine(go.name + ": " + Decimals(go.GetComponent<Image>().fillAmount, 3));
+            }
+            if (go.GetComponent<ScrollRect>() != null && !go.GetComponent<ScrollRect>().enabled)
+            {
+                s.AppendLine(go.name + ": scrolling off");
+            }
+        }
+        float sound = 0, music = 0;
+        foreach (AudioVolumeController audio in UnityEngine.Object.FindObjectsOfType<AudioVolumeController>())
+        {
+            if (audio.m_Type == AudioVolumeController.Type.T_SOUND)
+            {
+                sound = audio.GetComponent<AudioSource>().volume;
+            }
+            else
+            {
+                music = audio.GetComponent<AudioSource>().volume;
+            }
+        }
+        s.AppendLine(string.Format("sound {0} music {1}", Decimals(sound, 3), Decimals(music, 3)));
+        s.AppendLine("camera x: " + Decimals(Camera.main.transform.position.x, 2));
+    }
+
+    private static string Decimals(float value, int count)
+    {
+        return value.ToString("F" + count, CultureInfo.InvariantCulture);
     }
 
     private static int Int(string word)

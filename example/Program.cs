@@ -7,6 +7,7 @@ public static class Program
 {
     public static int Main()
     {
+        UnityEngine.Social.StandInDeclinesSignIn = Environment.GetEnvironmentVariable("SIGN_IN") == "decline";
         GameHost host = new GameHost(Console.Out);
         host.Start();
 

@@ -130,13 +130,17 @@ public static class SceneBuilder
         GameObject uiObject = Child(map, "MapUIController");
         MapUIController ui = uiObject.AddComponent<MapUIController>();
 
+        // The toggles stand in the options window.
+        ui.m_OptionsWindow = Window(uiObject.transform, "OptionsWindow");
         foreach (string name in new string[] { "OptionsWindowSoundButton", "OptionsWindowMusicButton" })
         {
-            GameObject button = Child(uiObject.transform, name);
+            GameObject button = Child(ui.m_OptionsWindow.transform, name);
             button.AddComponent<ToggleButton>();
             Child(button.transform, "On");
             Child(button.transform, "Off");
         }
+        ui.m_OptionsWindowSoundButton = ui.m_OptionsWindow.transform.FindChild("OptionsWindowSoundButton").gameObject;
+        ui.m_OptionsWindowMusicButton = ui.m_OptionsWindow.transform.FindChild("OptionsWindowMusicButton").gameObject;
 
         ui.m_HowToPlayWindow = Window(uiObject.transform, "HowToPlayWindow");
         Child(ui.m_HowToPlayWindow.transform, "ScrollView").AddComponent<ScrollRectSnap>().Screens = HowToPlayScreens;
@@ -151,8 +155,6 @@ public static class SceneBuilder
         BackButton(ui.m_QuitWindow.transform, ui.HideQuitWindow);
 
         Wire(ui, uiObject.transform);
-        ui.m_OptionsWindowSoundButton = uiObject.transform.FindChild("OptionsWindowSoundButton").gameObject;
-        ui.m_OptionsWindowMusicButton = uiObject.transform.FindChild("OptionsWindowMusicButton").gameObject;
         foreach (Text price in new Text[] { ui.m_BuildingConstructWindowCultureText, ui.m_BuildingConstructWindowScienceText, ui.m_BuildingConstructWindowMoneyText })
         {
             price.gameObject.AddComponent<PulseAnimator>().m_Target = PulseAnimator.Target.Text;
@@ -165,7 +167,8 @@ public static class SceneBuilder
 
     /// <summary>
     /// Fills each empty public object field with a child named after the field: a plain object for a GameObject
-    /// field, else an object holding the field's component. Windows, popups and building menus start hidden.
+    /// field, else an object holding the field's component, inside the window, popup or building menu whose name
+    /// begins the field's name. Windows, popups and building menus start hidden.
     /// </summary>
     static void Wire(Component owner, Transform parent)
     {
@@ -176,8 +179,8 @@ public static class SceneBuilder
                 continue;
             }
             string name = field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name;
-            GameObject go = parent.FindChild(name) != null ? parent.FindChild(name).gameObject : Child(parent, name);
-            if (name.EndsWith("Window") || name.ToLower().EndsWith("popup") || (name.StartsWith("BuildingMenuType") && name.Length == 17))
+            GameObject go = parent.FindChild(name) != null ? parent.FindChild(name).gameObject : Child(WindowOf(parent, name), name);
+            if (IsWindow(name))
             {
                 go.SetActive(false);
             }
@@ -194,6 +197,24 @@ public static class SceneBuilder
                 field.SetValue(owner, go.GetComponent(field.FieldType) ?? go.AddComponent(field.FieldType));
             }
         }
+    }
+
+    static bool IsWindow(string name)
+    {
+        return name.EndsWith("Window") || name.ToLower().EndsWith("popup") || (name.StartsWith("BuildingMenuType") && name.Length == 17);
+    }
+
+    static Transform WindowOf(Transform parent, string name)
+    {
+        for (int i = 0; i < parent.childCount; ++i)
+        {
+            string window = parent.GetChild(i).gameObject.name;
+            if (IsWindow(window) && name.StartsWith(window))
+            {
+                return parent.GetChild(i);
+            }
+        }
+        return parent;
     }
 
     static GameObject Root(string name)
