@@ -135,6 +135,7 @@ public static class SceneBuilder
         foreach (string name in new string[] { "OptionsWindowSoundButton", "OptionsWindowMusicButton" })
         {
             GameObject button = Child(ui.m_OptionsWindow.transform, name);
+            button.AddComponent<Button>().onClick.AddListener(name.Contains("Sound") ? ui.ToggleSound : ui.ToggleMusic);
             button.AddComponent<ToggleButton>();
             Child(button.transform, "On");
             Child(button.transform, "Off");

@@ -1,11 +1,17 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// A button showing an on or off state through its children named "On" and "Off".
+/// A button showing an on or off state through its children named "On" and "Off"; a tap flips the state.
 /// </summary>
 public class ToggleButton : MonoBehaviour
 {
 	public bool m_Toggled = false;
+
+	void Start()
+	{
+		GetComponent<Button>().onClick.AddListener(() => SetToggled(!m_Toggled));
+	}
 
 	public void SetToggled(bool toggled)
 	{

@@ -286,7 +286,8 @@ public class MapTests
     public void OptionsManualAndSocialButtons()
     {
         using TestGame game = Map();
-        game.Run("call MapUIController ToggleSound", "call MapUIController ShowOptionsWindow");
+        game.Run("call MapUIController ShowOptionsWindow", "press OptionsWindowSoundButton");
+        Assert.False(Stats.SoundEnabled);
         Assert.True(UI.m_OptionsWindowSoundButton.transform.FindChild("Off").gameObject.activeSelf);
         Assert.True(UI.m_OptionsWindowMusicButton.transform.FindChild("On").gameObject.activeSelf);
 
