@@ -249,8 +249,17 @@ public class GameHost
     }
 
     /// <summary>
-    /// What the active objects show, in scene order: texts (bold, pulsing), pulses, toggles, bars and locked
-    /// scrolling; then the volumes and the camera.
+    /// The objects that the game shows only by switching them on and off.
+    /// </summary>
+    private static readonly string[] Switched = { "PlayButtonEffect", "ComboPopupCaptionGood", "ComboPopupCaptionExcellent", "ComboPopupCaptionSuper",
+        "ComboEnergyReward", "BuildingConstructWindowProductionIconMoney", "BuildingConstructWindowProductionIconCulture",
+        "BuildingConstructWindowProductionIconScience", "BuildingInfoWindowProductionIconMoney", "BuildingInfoWindowProductionIconCulture",
+        "BuildingInfoWindowProductionIconScience", "BuildingInfoWindowProductionRateBoostGroup", "BuildingMenuTypeBCrystalsPanel",
+        "SoundOnButton", "SoundOffButton", "MusicOnButton", "MusicOffButton", "Shadow", "FX" };
+
+    /// <summary>
+    /// What the active objects show, in scene order: switched objects by name, texts (bold, pulsing), pulses,
+    /// toggles, bars and locked scrolling; then the volumes and the camera.
     /// </summary>
     private static void ShowScreen(StringBuilder s)
     {
@@ -258,6 +267,10 @@ public class GameHost
         foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
         {
             GameObject go = t.gameObject;
+            if (Array.IndexOf(Switched, go.name) >= 0)
+            {
+                s.AppendLine(go.name);
+            }
             Text text = go.GetComponent<Text>();
             PulseAnimator pulse = go.GetComponent<PulseAnimator>();
             string pulsing = pulse != null && pulse.enabled && pulse.m_Play ? " (pulsing)" : "";

@@ -113,6 +113,10 @@ public static class SceneBuilder
         ui.m_ConfirmRestartWindow = Window(uiObject.transform, "ConfirmRestartWindow");
         BackButton(ui.m_ConfirmRestartWindow.transform, ui.HideConfirmRestartWindow);
 
+        // The energy reward is shown with the combo popup.
+        ui.m_ComboEnergyReward = Child(uiObject.transform, "ComboPopup/ComboEnergyReward");
+        ui.m_ComboEnergyRewardText = Child(ui.m_ComboEnergyReward.transform, "ComboEnergyRewardText").AddComponent<Text>();
+
         Wire(ui, uiObject.transform);
         ui.m_OutOfEnergyWindowNotEnoughCrystalsColor = new Color(1, 0, 0, 1);
         foreach (GameObject label in new GameObject[] { ui.m_BestScoresObject, ui.m_ResultsWindowBestScoresValue, ui.m_ResultsWindowScoresValue })

@@ -190,8 +190,7 @@ public class ScreenTests
         Stats.Energy = 100;
         Board("00.11..0.................");
         game.Run("drag 2 1 2 0");
-        Assert.True(On(UI.m_ComboPopupCaptionGood) && !On(UI.m_ComboPopupCaptionExcellent) && !On(UI.m_ComboPopupCaptionSuper));
-        Assert.Equal("+5", UI.m_ComboEnergyRewardText.text);
+        Assert.Contains("ComboEnergyReward\nComboEnergyRewardText: +5\nComboPopupCaptionGood\nNewAge", game.Run("show"));
         Assert.Equal(104, (int)Stats.Energy);
     }
 
