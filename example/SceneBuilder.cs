@@ -108,7 +108,21 @@ public static class SceneBuilder
         }
 
         ui.m_RadialMenu = Child(uiObject.transform, "RadialMenu");
-        Wire(ui.m_RadialMenu.AddComponent<RadialMenu>(), ui.m_RadialMenu.transform);
+        RadialMenu radialMenu = ui.m_RadialMenu.AddComponent<RadialMenu>();
+        Wire(radialMenu, ui.m_RadialMenu.transform);
+        // A tap on either button of a pair flips its setting, then the pair shows the setting as it now stands.
+        foreach (GameObject button in new GameObject[] { radialMenu.m_SoundOnButton, radialMenu.m_SoundOffButton, radialMenu.m_MusicOnButton, radialMenu.m_MusicOffButton })
+        {
+            bool sound = button.name.StartsWith("Sound");
+            GameObject on = sound ? radialMenu.m_SoundOnButton : radialMenu.m_MusicOnButton, off = sound ? radialMenu.m_SoundOffButton : radialMenu.m_MusicOffButton;
+            button.GetComponent<Button>().onClick.AddListener(sound ? ui.ToggleSound : ui.ToggleMusic);
+            button.GetComponent<Button>().onClick.AddListener(() =>
+            {
+                bool enabled = sound ? PlayerStats.Instance.SoundEnabled : PlayerStats.Instance.MusicEnabled;
+                on.SetActive(enabled);
+                off.SetActive(!enabled);
+            });
+        }
 
         ui.m_ConfirmRestartWindow = Window(uiObject.transform, "ConfirmRestartWindow");
         BackButton(ui.m_ConfirmRestartWindow.transform, ui.HideConfirmRestartWindow);

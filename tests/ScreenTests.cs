@@ -213,17 +213,17 @@ public class ScreenTests
     [Fact]
     public void SoundAndMusicTogglesSetTheVolumes()
     {
-        using TestGame game = new TestGame();
+        using TestGame game = Played();
         AudioVolumeController[] audio = Object.FindObjectsOfType<AudioVolumeController>();
         AudioSource music = audio[0].GetComponent<AudioSource>(), sound = audio[1].GetComponent<AudioSource>();
-        game.Run("wait 5");
+        game.Run(C + "OpenMap", "call MapUIController PlayGame", "wait 5");
         Assert.True(sound.volume == 1 && music.volume > 0.99f);
-        game.Run(C + "ToggleSound", C + "ToggleMusic");
+        Assert.Contains("screen:\nSoundOffButton\nMusicOffButton\n", game.Run("press SoundOnButton", "press MusicOnButton", "show"));
         Assert.True(sound.volume == 0 && music.volume > 0.9f);
-        game.Run("wait 5", C + "ToggleSound");
+        game.Run("wait 5", "press SoundOffButton");
         Assert.True(sound.volume == 1 && music.volume < 0.01f);
         AudioVolumeController.PauseAudio();
-        game.Run(C + "ToggleMusic");
+        game.Run("press MusicOffButton");
         Assert.True(sound.volume == 0 && music.volume == 0);
     }
 
