@@ -170,7 +170,11 @@ public class AppStateController : MonoBehaviour
             }
         }
 
-        ActivateLongTick();
+        // A reload after a late sign-in keeps the loop that the first activation started.
+        if (!reinitialize)
+        {
+            ActivateLongTick();
+        }
     }
 
     private void ActivateControllers()

@@ -150,8 +150,6 @@ public class PlayerStatsGPGStorage : PlayerStatsStorage
 
     private void LoadSavedGame(ISavedGameMetadata gameMetadata, Action<bool, PlayerStats.Data> callback)
     {
-        m_DataRetrievedFromCloud = true;
-
         try
         {
             GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(gameMetadata,
@@ -168,13 +166,17 @@ public class PlayerStatsGPGStorage : PlayerStatsStorage
                     {
                         data = PlayerStatsUtil.DeserializeFromByteArray(savedData);
                         loadSuccess = true;
+                        m_DataRetrievedFromCloud = true;
                     }
                     catch (Exception e)
-                    { }
+                    {
+                        Debug.LogError(string.Format("[SaveGame][GPG] Failed to deserialize saved game: {0}", e));
+                    }
                 }
                 else if (isSuccess && savedData == null)
                 {
                     Debug.Log("[SaveGame][GPG] No data saved to the Cloud yet");
+                    m_DataRetrievedFromCloud = true;
                 }
 
                 callback(loadSuccess, data);

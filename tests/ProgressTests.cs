@@ -117,7 +117,7 @@ public class ProgressTests
     }
 
     [Fact]
-    public void ABrokenLocalFileLoadsAsFailure()
+    public void ABrokenFileLoadsAsFailureAndABrokenCloudSaveIsKept()
     {
         string data = Saved(3, 100);
         string local = Path.Combine(data, "properties.bin");
@@ -134,6 +134,15 @@ public class ProgressTests
             Assert.Contains("Found 0 saved games", game.Log.ToString());
             Assert.Contains("state: game", game.Run("show"));
             Assert.Equal(0, (int)TestGame.Stats.AgeId);
+        }
+        string cloud = Path.Combine(data, "cloud", "gpg-properties.dat");
+        Directory.CreateDirectory(Path.GetDirectoryName(cloud));
+        File.WriteAllBytes(cloud, new byte[40]);
+        using (TestGame game = new TestGame(data))
+        {
+            TestGame.Stats.SerializeData();
+            Assert.Equal(new byte[40], File.ReadAllBytes(cloud));
+            Assert.Contains("Failed to deserialize saved game", game.Log.ToString());
         }
     }
 
@@ -204,6 +213,9 @@ public class ProgressTests
         Assert.Contains("ReportScore", log);
         Assert.Contains("state: map", log);
         Assert.Equal(3, (int)TestGame.Stats.AgeId);
+        long played = TestGame.Stats.PlayedTime;
+        game.Run("wait 5");
+        Assert.Equal(played + 5, TestGame.Stats.PlayedTime);
         Assert.NotEqual(Building.State.ST_UNLOCKED, MapStateController.Instance.GetBuildingByIdx(0).CurrentState);
         game.Run("call MapUIController PlayGame");
         Assert.Null(TestGame.Cell(1, 1).m_Token);
