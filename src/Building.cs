@@ -142,7 +142,7 @@ public class Building
 
 	public bool IsUpgradingPossible()
 	{
-		return CurrentState == State.ST_PRODUCTION && Level + 1 < m_LevelInfos.Length && HasResources(GetCurrentLevelInfo());
+		return CurrentState == State.ST_PRODUCTION && Level + 1 < m_LevelInfos.Length && HasResources(GetNextLevelInfo());
 	}
 
 	public bool IsConstructed()
@@ -250,8 +250,8 @@ public class Building
 			return;
 		}
 
-		// The upgrade costs the current level's prices, as the upgrade window shows them.
-		PayResources(GetCurrentLevelInfo());
+		// The upgrade costs the next level's prices, as the upgrade window shows them.
+		PayResources(GetNextLevelInfo());
 		StartOperation(State.ST_UPGRADING);
 	}
 

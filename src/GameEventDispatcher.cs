@@ -23,6 +23,11 @@ public class GameEventDispatcher : IGameEventListener
 		m_Listeners.Add(listener);
 	}
 
+	public void DetachListener(IGameEventListener listener)
+	{
+		m_Listeners.Remove(listener);
+	}
+
 	public override void TokensGroupDestroyed(int group, Vec2Int originIJ, int tokensInGroup)
 	{
 		foreach(IGameEventListener listener in m_Listeners.ToArray())

@@ -68,13 +68,18 @@ public class InGameUIController : MonoBehaviour
 	private Listener m_Listener;
 	
 	/// <summary>
-	/// Subscribes at construction, before Start runs, and the listener keeps a reference to this
-	/// instance.
+	/// Subscribes at construction, before Start runs, and unsubscribes at destroy; the listener keeps
+	/// a reference to this instance.
 	/// </summary>
 	private InGameUIController()
 	{
 		m_Listener = new Listener(this);
 		GameEventDispatcher.Instance.AttachListener(m_Listener);
+	}
+
+	void OnDestroy()
+	{
+		GameEventDispatcher.Instance.DetachListener(m_Listener);
 	}
 	
 	public GameObject m_HUD;

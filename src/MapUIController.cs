@@ -51,6 +51,11 @@ public class MapUIController : MonoBehaviour
 		m_Listener = new Listener(this);
 		GameEventDispatcher.Instance.AttachListener(m_Listener);
 	}
+
+	void OnDestroy()
+	{
+		GameEventDispatcher.Instance.DetachListener(m_Listener);
+	}
 	
 	void Start()
 	{
@@ -665,15 +670,15 @@ public class MapUIController : MonoBehaviour
 		}
 		if (cultureValue != null)
 		{
-			cultureValue.GetComponent<Text>().text = string.Format("{0}", building.GetCurrentLevelInfo().PriceCulture);
+			cultureValue.GetComponent<Text>().text = string.Format("{0}", nextInfo.PriceCulture);
 		}
 		if (scienceValue != null)
 		{
-			scienceValue.GetComponent<Text>().text = string.Format("{0}", building.GetCurrentLevelInfo().PriceScience);
+			scienceValue.GetComponent<Text>().text = string.Format("{0}", nextInfo.PriceScience);
 		}
 		if (moneyValue != null)
 		{
-			moneyValue.GetComponent<Text>().text = string.Format("{0}", building.GetCurrentLevelInfo().PriceMoney);
+			moneyValue.GetComponent<Text>().text = string.Format("{0}", nextInfo.PriceMoney);
 		}
 		if (upgradeTime != null)
 		{

@@ -98,7 +98,7 @@ public class MapTests
     [Fact]
     public void TapSelectsABuildingAndItsMenuFollowsItsState()
     {
-        using TestGame game = Map(s => { s.Crystals = 1; s.AgeId = 2; s.Money = 500; });
+        using TestGame game = Map(s => { s.Crystals = 1; s.AgeId = 2; s.Money = 700; });
         Assert.Equal(new[] { Building.State.ST_PRODUCTION, Building.State.ST_UNLOCKED, Building.State.ST_LOCKED }, new[] { B(0).CurrentState, B(1).CurrentState, B(2).CurrentState });
         Assert.Contains("windows: BuildingMenuTypeA", game.Run("call MapStateController SelectBuilding 1", "show"));
         Assert.Equal("Building of age 2", UI.m_BuildingMenuTypeATitle.text);
@@ -256,9 +256,9 @@ public class MapTests
         Transform window = UI.m_BuildingUpgradeWindow.transform;
         Assert.Equal("120 + 120", window.FindChild("_CapacityValue").GetComponent<Text>().text);
         Assert.Equal("60 + 60 per hour", window.FindChild("_ProductionRateValue").GetComponent<Text>().text);
-        Assert.Equal("50", window.FindChild("_MoneyValue").GetComponent<Text>().text);
+        Assert.Equal("75", window.FindChild("_MoneyValue").GetComponent<Text>().text);
         game.Run("call MapUIController ConfirmUpgrade");
-        Assert.Equal(200, (int)Stats.Money);
+        Assert.Equal(175, (int)Stats.Money);
         Assert.Equal(Building.State.ST_UPGRADING, B(0).CurrentState);
         Clock(121);
         game.Run("wait 0.1");
