@@ -14,6 +14,6 @@ public class GameObjectActiveStateController : MonoBehaviour
 
 	public void Toggle()
 	{
-		gameObject.SetActive(!gameObject.activeInHierarchy);
+		gameObject.SetActive(!gameObject.activeSelf);
 	}
 }

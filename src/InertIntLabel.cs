@@ -23,7 +23,10 @@ public class InertIntLabel : MonoBehaviour {
             {
                 m_TargetValue = value;
                 CurrentValue = value;
-                LazyUpdate();
+                if (m_Text != null)
+                {
+                    LazyUpdate();
+                }
             }
             m_TargetValue = value;
         }

@@ -23,14 +23,16 @@ public class PlayerStatsFakeCloudStorage : PlayerStatsStorage
         try {
             if (SocialUtils.Instance.IsUserAuthenticatedInSocialPlatform()) {
                 PlayerStatsUtil.SerializeToFile( data, kFilename );
-                callback( true );
             } else {
                 callback( false );
+                return;
             }
         }
         catch (System.Exception) {
             callback( false );
+            return;
         }
+        callback( true );
     }
 
     public void LoadAsync(System.Action<bool, PlayerStats.Data> callback)
@@ -43,13 +45,15 @@ public class PlayerStatsFakeCloudStorage : PlayerStatsStorage
                     callback( false, new PlayerStats.Data() );
                 } else if (PlayerStatsUtil.SaveFileExists( kFilename ))
                 {
+                    PlayerStats.Data data;
                     try {
-                        PlayerStats.Data data = PlayerStatsUtil.DeserializeFromFile( kFilename );
-                        callback( true, data );
+                        data = PlayerStatsUtil.DeserializeFromFile( kFilename );
                     }
                     catch (System.Exception) {
                         callback( false, new PlayerStats.Data() );
+                        return;
                     }
+                    callback( true, data );
                 }
                 else {
                     Debug.Log( "[SaveGame][FakeCloud] Savegame does not exist yet" );
