@@ -34,7 +34,7 @@ public class InertIntLabel : MonoBehaviour {
 
     void Start()
     {
-        m_Text = gameObject.GetComponent<UnityEngine.UI.Text>() as UnityEngine.UI.Text;
+        m_Text = gameObject.GetComponent<UnityEngine.UI.Text>();
         CurrentValue = TargetValue;
         m_Text.text = m_LastFormattedValue.ToString();
 

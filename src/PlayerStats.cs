@@ -496,9 +496,7 @@ public class PlayerStats : IGameEventListener
         int scienceGlobalLimit = GameConfiguration.Instance.GetScienceGlobalLimit( allowedMaxGroupId );
         int cultureGlobalLimit = GameConfiguration.Instance.GetCultureGlobalLimit( allowedMaxGroupId );
 
-        Data data;
-
-        data = new Data();
+        Data data = new Data();
 
         data.m_Version = m_Version;
         data.m_Scores = Scores;
@@ -565,7 +563,7 @@ public class PlayerStats : IGameEventListener
                 // Any state other than not started counts as processed.
                 bool tutorialProcessed =
                     TutorialSystem.Instance.GetTutorialState( i ) !=
-                    TutorialSystem.TutorialDef.State.ST_NOT_STARTED ? true : false;
+                    TutorialSystem.TutorialDef.State.ST_NOT_STARTED;
 
                 data.m_TutorialsData[i].m_Valid = true;
                 data.m_TutorialsData[i].m_Processed = tutorialProcessed;

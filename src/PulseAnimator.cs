@@ -46,7 +46,7 @@ public class PulseAnimator : MonoBehaviour
     void Start()
     {
         m_Image = gameObject.GetComponent<Image>();
-        m_Text = gameObject.GetComponent<Text>(); ;
+        m_Text = gameObject.GetComponent<Text>();
         m_Transform = gameObject.transform;
         if (m_Image != null)
         {
