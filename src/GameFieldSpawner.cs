@@ -66,31 +66,31 @@ public class GameFieldSpawner
 				break;
 			}
 
-			NewTokenInfo contex = new NewTokenInfo();
-			contex.m_IJ = cell.m_IJ;
-			contex.m_TokenGroup = GetRandomGroupId();
-			contex.m_Spawned = false;
+			NewTokenInfo info = new NewTokenInfo();
+			info.m_IJ = cell.m_IJ;
+			info.m_TokenGroup = GetRandomGroupId();
+			info.m_Spawned = false;
 
-			contex.m_TokenObject = m_Match3.GameFieldPool.AcquireTokenGameObject(contex.m_TokenGroup);
-			GameFieldTokenHelper.setupTokenChilds(contex.m_TokenObject, GameFieldTokenHelper.VisualState.ST_FLAT);
-			contex.m_TokenObject.transform.position = gameField.GetCellPosition(contex.m_IJ);
-			contex.m_TokenObject.transform.localScale = new Vector3(0.0f, 0.0f, 0.0f);
-			GameObject tokenBkg = contex.m_TokenObject.transform.FindChild("TokenBkg").gameObject;
+			info.m_TokenObject = m_Match3.GameFieldPool.AcquireTokenGameObject(info.m_TokenGroup);
+			GameFieldTokenHelper.setupTokenChilds(info.m_TokenObject, GameFieldTokenHelper.VisualState.ST_FLAT);
+			info.m_TokenObject.transform.position = gameField.GetCellPosition(info.m_IJ);
+			info.m_TokenObject.transform.localScale = new Vector3(0.0f, 0.0f, 0.0f);
+			GameObject tokenBkg = info.m_TokenObject.transform.FindChild("TokenBkg").gameObject;
 			if(tokenBkg != null)
 			{
 				tokenBkg.SetActive(false);
 			}
 
-			SpriteRenderer sr = contex.m_TokenObject.GetComponent<SpriteRenderer>();
+			SpriteRenderer sr = info.m_TokenObject.GetComponent<SpriteRenderer>();
 			if(sr != null)
 			{
 				sr.color = new Color(1.0f, 1.0f, 1.0f, 0.5f);
 				sr.sortingOrder = 9;
 			}
 
-			m_Match3.StartCoroutine(Auto.ScaleTo(contex.m_TokenObject.transform, new Vector3(0.75f, 0.75f, 0.75f), 0.25f, Ease.Linear));
+			m_Match3.StartCoroutine(Auto.ScaleTo(info.m_TokenObject.transform, new Vector3(0.75f, 0.75f, 0.75f), 0.25f, Ease.Linear));
 
-			m_SpawnPreparationInfo.SetValue(contex, m_SpawnPreparationInfoNum++);
+			m_SpawnPreparationInfo.SetValue(info, m_SpawnPreparationInfoNum++);
 		}
 	}
 
@@ -100,20 +100,20 @@ public class GameFieldSpawner
 		int reserveSpawnIndex = 0;
 		for(int i = 0; i < m_SpawnPreparationInfoNum; ++i)
 		{
-			NewTokenInfo contex = m_SpawnPreparationInfo[i];
-			GameFieldCell cell = gameField.GetCellAt(contex.m_IJ);
+			NewTokenInfo info = m_SpawnPreparationInfo[i];
+			GameFieldCell cell = gameField.GetCellAt(info.m_IJ);
 			if(cell == null || cell.m_Token != null)
 			{
 				++reserveSpawnIndex;
 				continue;
 			}
 
-			if(SpawnTokenAtCell(cell, contex.m_TokenGroup) == true)
+			if(SpawnTokenAtCell(cell, info.m_TokenGroup) == true)
 			{
 				cell.m_Token.transform.localScale = new Vector3(0.75f, 0.75f, 0.75f);
 				m_Match3.StartCoroutine(Auto.ScaleTo(cell.m_Token.transform, new Vector3(1f, 1f, 1f), 0.5f, Ease.BackOut));
-				contex.m_Spawned = true;
-				m_SpawnPreparationInfo[i] = contex;
+				info.m_Spawned = true;
+				m_SpawnPreparationInfo[i] = info;
 			}
 		}
 

@@ -273,10 +273,10 @@ public class InGameUIController : MonoBehaviour
 	void SetupShopActions()
 	{
 		GameObject shopItems = m_ShopWindow.transform.FindChild("ObjectsPanel/ScrollView/Items").gameObject;
-		var ufoIdx = PlayerStats.m_MaxAgesCount;
+		var lastItemIdx = PlayerStats.m_MaxAgesCount;
 
 		// Inclusive bound: entry 0 is the ufo and entries 1 to m_MaxAgesCount are characters.
-		for (int i = 0; i <= ufoIdx; i++)
+		for (int i = 0; i <= lastItemIdx; i++)
 		{
 			var j = getRealItemIdx(i);
 
@@ -305,7 +305,7 @@ public class InGameUIController : MonoBehaviour
 		shopScrollbar.GetComponent<Scrollbar>().value = 1;
 
 		GameObject shopItems = m_ShopWindow.transform.FindChild("ObjectsPanel/ScrollView/Items").gameObject;
-		var ufoIdx = PlayerStats.m_MaxAgesCount;
+		var lastItemIdx = PlayerStats.m_MaxAgesCount;
 		
 		bool isWarehouseEmpty = Match3.Instance.GameFieldWarehouse.IsWarehouseEmpty();
 		
@@ -314,7 +314,7 @@ public class InGameUIController : MonoBehaviour
 		Image moneyIcon = m_ShopWindow.transform.FindChild("_MoneyIcon").GetComponent<Image>();
 		Image ufoIcon = m_ShopWindow.transform.FindChild("_VideoIcon").GetComponent<Image>();
 
-		for (int i = 0; i <= ufoIdx; i++)
+		for (int i = 0; i <= lastItemIdx; i++)
 		{
 			var j = getRealItemIdx(i);
 
@@ -328,7 +328,7 @@ public class InGameUIController : MonoBehaviour
 			GameObject priceText = item.transform.FindChild("BuyButton/Text").gameObject;
 			Button buyButton = item.transform.FindChild("BuyButton").gameObject.GetComponent<Button>();
 			GameObject buyButtonIcon = item.transform.FindChild("Icon").gameObject;
-			GameObject buyButtonIcon2 = item.transform.FindChild("BuyButton/MoneyIcon").gameObject;
+			GameObject buyButtonPriceIcon = item.transform.FindChild("BuyButton/MoneyIcon").gameObject;
 			GameObject buyButtonSurpriseIcon = item.transform.FindChild("SurpriseIcon").gameObject;
 			
 			bool shouldActivateButton;
@@ -397,7 +397,7 @@ public class InGameUIController : MonoBehaviour
 			// is hidden.
 			buyButtonIcon.GetComponent<RectTransform>().anchoredPosition = new Vector3(-14, shouldShowButton ? 91 : 0, 0);
 			
-			buyButtonIcon2.GetComponent<Image>().sprite = priceIcon.sprite;
+			buyButtonPriceIcon.GetComponent<Image>().sprite = priceIcon.sprite;
 			
 			buyButtonSurpriseIcon.SetActive(!shouldShowCharacter);
 			
@@ -425,13 +425,13 @@ public class InGameUIController : MonoBehaviour
 			}
 		}
 
-		int UfoId = id-1;
+		int objectId = id-1;
 
         GameConfiguration config = GameConfiguration.Instance;
         PlayerStats playerStats = PlayerStats.Instance;
 
         // 999 is the ufo entry, the same id FreeUfoAdListener stores.
-        if (UfoId != 999)
+        if (objectId != 999)
         {
             PlayerStats.ResourceType priceResource = config.GetCharacterPriceResourceType(id - 1);
             int characterPrice = config.GetCharacterPrice(id - 1);
@@ -440,9 +440,9 @@ public class InGameUIController : MonoBehaviour
             if (Match3.Instance.GameFieldWarehouse.IsWarehouseEmpty() && playerStats.GetResourceAmount(priceResource) >= characterPrice)
             {
                 playerStats.SetResourceAmount(priceResource, playerStats.GetResourceAmount(priceResource) - characterPrice);
-                Match3.Instance.GameFieldWarehouse.StoreObject(UfoId);
+                Match3.Instance.GameFieldWarehouse.StoreObject(objectId);
                 CloseCharactersShop();
-                AnalyticsHelper.Instance.CharacterBought(UfoId);
+                AnalyticsHelper.Instance.CharacterBought(objectId);
             }
         }
         else if ((int)playerStats.Ufo > 0 || m_GiveNextUfoForFree)
@@ -822,12 +822,12 @@ public class InGameUIController : MonoBehaviour
         if (state == AdManager.AdState.AD_INCENTIVIZED_RESULT_COMPLETE)
         {
             // 999 is the id that ShopBuyObjectButtonPressed maps "Item 1000" to.
-            int rndIndex = 999;
+            int ufoId = 999;
 
             PlayerStats.Instance.Ufo = (SInt)Mathf.Max((int)PlayerStats.Instance.Ufo - 1, 0);
-            Match3.Instance.GameFieldWarehouse.StoreObject(rndIndex);
+            Match3.Instance.GameFieldWarehouse.StoreObject(ufoId);
             CloseCharactersShop();
-            AnalyticsHelper.Instance.CharacterBought(rndIndex);
+            AnalyticsHelper.Instance.CharacterBought(ufoId);
             TutorialSystem.Instance.StartTutorial(12);
         }
         else if (state == AdManager.AdState.AD_INCENTIVIZED_RESULT_INCOMPLETE)

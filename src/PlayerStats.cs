@@ -413,9 +413,9 @@ public class PlayerStats : IGameEventListener
         if (group != m_MaxAgesCount - 1) {
             int characterPrice = GameConfiguration.Instance.GetCharacterPrice( group );
 
-            int uselessTokensCount = Mathf.Max( 0 , tokensInGroup - 3 );
+            int extraTokensCount = Mathf.Max( 0 , tokensInGroup - 3 );
 
-            int count = Mathf.Max( 0 , Mathf.Min( resourceGlobalLimit - resourceCount, uselessTokensCount*characterPrice/10  ) );
+            int count = Mathf.Max( 0 , Mathf.Min( resourceGlobalLimit - resourceCount, extraTokensCount*characterPrice/10  ) );
 
             return count;
         }
@@ -428,11 +428,11 @@ public class PlayerStats : IGameEventListener
         // Only the last group pays crystals, with no limit: 25 plus 5 per token beyond 3, e.g. 6
         // tokens give 40.
         if (group == m_MaxAgesCount - 1) {
-            int uselessTokensCount = Mathf.Max( 0 , tokensInGroup - 3 );
+            int extraTokensCount = Mathf.Max( 0 , tokensInGroup - 3 );
 
             int basePrice = 25;
 
-            int count = basePrice + uselessTokensCount*5;
+            int count = basePrice + extraTokensCount*5;
 
             return count;
         }

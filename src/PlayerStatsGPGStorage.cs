@@ -53,11 +53,11 @@ public class PlayerStatsGPGStorage : PlayerStatsStorage
         {
             GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.OpenWithManualConflictResolution(filename, GooglePlayGames.BasicApi.DataSource.ReadCacheOrNetwork,
                 true, ManualConflictResolutionCallback,
-            (status, metedata) =>
+            (status, metadata) =>
             {
                 var isSuccess = status == GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success;
                 Log(isSuccess, string.Format("[SaveGame][GPG] OpenWithManualConflictResolution {0}", status));
-                callback(isSuccess, metedata);
+                callback(isSuccess, metadata);
             });
         }
         catch (System.Exception e)

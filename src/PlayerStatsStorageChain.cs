@@ -49,14 +49,14 @@ public class PlayerStatsStorageChain : PlayerStatsStorage
     {
         LoadAsync(m_Head, new List<Pair<bool, PlayerStats.Data>>(), (results) =>
         {
-            int successfullfilesCount = 0;
+            int successfulFilesCount = 0;
             foreach (var item in results)
             {
                 if (item.First)
-                    successfullfilesCount++;
+                    successfulFilesCount++;
             }
 
-            Debug.Log(string.Format("[SaveGame] Found {0} saved games", successfullfilesCount));
+            Debug.Log(string.Format("[SaveGame] Found {0} saved games", successfulFilesCount));
 
             int index = 0;
             foreach (var item in results)

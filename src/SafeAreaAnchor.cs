@@ -26,15 +26,15 @@ public class SafeAreaAnchor : MonoBehaviour
 
         Rect safeArea = GetSafeArea();
 
-        float iphoneXSafeAreaToprOffset = safeArea.y;
+        float iphoneXSafeAreaTopOffset = safeArea.y;
         float iphoneXSafeAreaBottomOffset = Screen.height - safeArea.y - safeArea.height;
 
-        if (iphoneXSafeAreaToprOffset != 0 || iphoneXSafeAreaBottomOffset != 0)
+        if (iphoneXSafeAreaTopOffset != 0 || iphoneXSafeAreaBottomOffset != 0)
         {
             safeAreaDetected = true;
 
             safeAreaTopOffset = -1f * (1536f / Screen.width * iphoneXSafeAreaBottomOffset);
-            safeAreaBottomOffset = 1f * (1536f / Screen.width * iphoneXSafeAreaToprOffset);
+            safeAreaBottomOffset = 1f * (1536f / Screen.width * iphoneXSafeAreaTopOffset);
         }
     }
 
