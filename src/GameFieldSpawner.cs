@@ -340,7 +340,7 @@ public class GameFieldSpawner
 	{
 		if(PlayerStats.Instance.GamePlayTutorialFinished == true)
 		{
-			int maxVal = m_EmptyCellsNum > 9 ? 3 : 2;
+			int maxVal = m_EmptyCellsNum > 9 ? m_MaxSpawnTokensPerTurn : 2;
 			int numToSpawn = Mathf.Max(1, Mathf.Min(m_EmptyCellsNum / 2, maxVal));
 			return numToSpawn;
 		}
